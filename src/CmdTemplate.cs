@@ -177,6 +177,11 @@ public class CmdTemplate<T> where T : CmdTemplate<T>
 		}	
 	}
 	
+	public static bool IsWaiting()
+	{
+		return waiting;
+	}
+	
 	/// <summary>
 	/// Joins parameters with '.', e.g. ("p1","5") gives "p1.5", so a value containing '.' adds an
 	/// extra field on the wire.

@@ -1,4 +1,4 @@
-public class CmdVersusMatchGetDescription : CmdTemplate<CmdVersusMatchGetList>
+public class CmdVersusMatchGetDescription : CmdTemplate<CmdVersusMatchGetDescription>
 {
 	/// <summary>
 	/// Match ids are comma-joined, e.g. ["a","b"] gives "a,b"; an empty array sends an empty second

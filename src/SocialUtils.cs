@@ -1,0 +1,7 @@
+public static class SocialUtils
+{
+	public static bool IsSocialLoggedIn()
+	{
+		return FB.IsLoggedIn;
+	}
+}
