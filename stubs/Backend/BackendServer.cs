@@ -140,10 +140,10 @@ public class BackendServer
 					version++;
 					return string.Empty;
 				case "vmrf":
-					foreach (string id in Ids(f[1]))
+					// Every id is checked before any is removed, so a refused request changes nothing.
+					foreach (var finished in Ids(f[1]).Select(id => Find(id, m => IsFinished(m, f[0]))).ToList())
 					{
-						Find(id, m => IsFinished(m, f[0]));
-						removed.Add(f[0] + "/" + id);
+						removed.Add(f[0] + "/" + finished["MatchId"]);
 					}
 					version++;
 					return string.Empty;
