@@ -169,9 +169,10 @@ public class CmdTemplate<T> where T : CmdTemplate<T>
 					}
 				
 					waiting = false;
+					www.Dispose();
 	
 					//Devolvemos el error de timeout
-					beRes(false, www.error);
+					beRes(false, "Command timeout");
 				}
 			}
 		}	

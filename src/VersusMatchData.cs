@@ -197,9 +197,8 @@ public class VersusMatchData : IComparable
 
     public bool IsWonByReceiver()
     {
-        // Unlike IsFinished, this does not require a positive receiver time, so a receiver time of
-        // 0 also satisfies it.
-        return ReceiverEndTimeMs < SenderEndTimeMs;
+        // Like IsFinished, a receiver time of 0 or less means no result yet.
+        return ReceiverEndTimeMs > 0 && ReceiverEndTimeMs < SenderEndTimeMs;
     }
 
     public bool HasDescription()

@@ -138,7 +138,7 @@ public class VersusTestMatchForm : MonoBehaviour
 		if (res)
 		{
 			Debug.Log ("--- SEND MATCH OK! ---");
-			versusId = matchId;
+			this.matchId = matchId;
 			Debug.Log (matchId);
 		}
 		else

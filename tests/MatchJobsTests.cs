@@ -154,6 +154,22 @@ public class MatchJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void DescriptionsAndListInFlightAtOnceEachGetTheirAnswer()
+	{
+		Send("player1", "player2");
+		List("player2");
+		VersusMatchData[] matches = null;
+		VersusMatchListData list = null;
+
+		VersusMatchDataManager.GetReceivedMatchesDescriptions((res, received) => matches = received);
+		VersusMatchDataManager.GetMatchesList((res, fetched) => list = fetched);
+		Pump(() => matches != null && list != null);
+
+		Assert.True(Assert.Single(matches).HasDescription());
+		Assert.Single(list.ReceivedMatches);
+	}
+
+	[Fact]
 	public void ReplyMovesTheMatchToFinishedForBothPlayers()
 	{
 		string id = Send("player1", "player2");

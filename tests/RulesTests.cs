@@ -10,6 +10,7 @@ public class RulesTests
 		VersusMatchData match = new VersusMatchData { MatchId = "1", SenderId = "a", SenderEndTimeMs = 1000, SenderRetries = 3 };
 		Assert.False(match.IsFinished());
 		Assert.True(match.IsWonBySender());
+		Assert.False(match.IsWonByReceiver());
 		Assert.True(match.IsValid());
 
 		match.ReceiverRetries = 1;

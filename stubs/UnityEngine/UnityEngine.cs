@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -97,6 +98,7 @@ namespace UnityEngine
 	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient();
+		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		readonly Task request;
 
 		public WWW(string url, WWWForm form)
@@ -108,12 +110,20 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 
+		/// <summary>
+		/// Aborts the request if it is still running.
+		/// </summary>
+		public void Dispose()
+		{
+			cancel.Cancel();
+		}
+
 		async Task Send(string url, WWWForm form)
 		{
 			try
 			{
-				HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
-				bytes = await response.Content.ReadAsByteArrayAsync();
+				HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields), cancel.Token);
+				bytes = await response.Content.ReadAsByteArrayAsync(cancel.Token);
 				if (!response.IsSuccessStatusCode)
 				{
 					error = (int)response.StatusCode + " " + response.ReasonPhrase;
