@@ -11,7 +11,7 @@ public class CmdVersusMatchGetList : CmdTemplate<CmdVersusMatchGetList>
 	}
 	
 	
-	//StoraGe >>>	
+	//Storage >>>	
     public static VersusMatchData LoadFromTempLocation()
     {
 		return null;

@@ -23,7 +23,7 @@ public class CmdVersusMatchRemoveFinishedMatches : CmdTemplate<CmdVersusMatchRem
 	}
 	
 	
-	//StoraGe >>>	
+	//Storage >>>	
 	public static void DeleteTempLocation()
     {
     }

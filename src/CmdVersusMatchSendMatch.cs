@@ -16,7 +16,7 @@ public class CmdVersusMatchSendMatch : CmdTemplate<CmdVersusMatchSendMatch>
     }
 	
 	
-	//StoraGe >>>	
+	//Storage >>>	
     public static void SaveToTempLocation(VersusMatchData matchData)
     {
     }

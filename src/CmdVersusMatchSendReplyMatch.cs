@@ -15,7 +15,7 @@ public class CmdVersusMatchSendReplyMatch : CmdTemplate<CmdVersusMatchSendReplyM
 	}
 	
 	
-	//StoraGe >>>	
+	//Storage >>>	
     public static void SaveToTempLocation(VersusMatchData matchData)
     {
     }
