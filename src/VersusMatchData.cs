@@ -77,8 +77,7 @@ public class VersusMatchData : IComparable
             return new GhostRecordedPosition[] {};
         }
 
-        var arrayBase64 = SenderPathBase64.DecodeFrom64ToByteArray();
-        return GhostRecorderSerializer.Deserialize(arrayBase64);
+        return GhostRecorderSerializer.Deserialize(SenderPathBase64.DecodeFrom64ToByteArray());
     }
 
     public void SetSenderPath(GhostRecordedPosition[] path)
@@ -125,8 +124,7 @@ public class VersusMatchData : IComparable
         var base64 = MiniJSONUtils.GetString(ht, "Description", string.Empty);
         if (!string.IsNullOrEmpty(base64))
         {
-			var jsonStr = base64.DecodeFrom64();
-			var json = MiniJSON.jsonDecode(jsonStr);
+			var json = MiniJSON.jsonDecode(base64.DecodeFrom64());
 			
 			// Description fields are only overwritten when the decoded JSON is an object;
 			// otherwise they keep their previous values.
